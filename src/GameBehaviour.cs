@@ -129,8 +129,8 @@ public class GameBehaviour : MonoBehaviour
 
     IEnumerator DisplayRewardedWithDelay()
     {
-        // Wait for 1 second
-        yield return new WaitForSeconds(1f);
+        // Wait for 1 second of real time, which runs on while time is stopped
+        yield return new WaitForSecondsRealtime(1f);
 
         AdsManager.Instance.rewardedAds.ShowRewardedAd();
     }
@@ -148,8 +148,8 @@ public class GameBehaviour : MonoBehaviour
 
     IEnumerator DisplayInterstitialWithDelay()
     {
-        // Wait for 1 second
-        yield return new WaitForSeconds(1f);
+        // Wait for 1 second of real time, which runs on while time is stopped
+        yield return new WaitForSecondsRealtime(1f);
 
         AdsManager.Instance.interstitialAds.ShowInterstitialAd();
     }
@@ -164,8 +164,8 @@ public class GameBehaviour : MonoBehaviour
 
     IEnumerator DisplayBannerWithDelay()
     {
-        // Wait for 1 second
-        yield return new WaitForSeconds(1f);
+        // Wait for 1 second of real time, which runs on while time is stopped
+        yield return new WaitForSecondsRealtime(1f);
 
         AdsManager.Instance.bannerAds.ShowBannerAd();
     }
@@ -191,13 +191,13 @@ public class GameBehaviour : MonoBehaviour
     private void Update()
     {
         bool playerDead = false;
-        // Checked every frame, so GameOver runs again on each frame while HP stays at 0 or below
-        // and the interstitial is requested again each time.
+        // Checked every frame; GameOver runs once while the loss screen is up, so the interstitial
+        // is requested once.
         if (playerDataDictionary.TryGetValue("playerHP", out var hpObj) && (int)hpObj <= 0)
         {
             playerDead = true;
         }
-        if (playerDead)
+        if (playerDead && !lossScreen.activeSelf)
         {
             GameOver();
         }

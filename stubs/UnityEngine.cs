@@ -121,13 +121,13 @@ public abstract class YieldInstruction
 }
 
 /// <summary>
-/// Counts scaled game time: it does not advance while Time.timeScale is 0.
+/// Counts the loop's unscaled clock, which runs on while Time.timeScale is 0.
 /// </summary>
-public sealed class WaitForSeconds(float seconds) : YieldInstruction
+public sealed class WaitForSecondsRealtime(float seconds) : YieldInstruction
 {
-    private readonly float until = Time.time + seconds;
+    private readonly float until = Time.unscaledTime + seconds;
 
-    internal override bool keepWaiting => Time.time < until;
+    internal override bool keepWaiting => Time.unscaledTime < until;
 }
 
 public class AsyncOperation

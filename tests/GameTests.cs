@@ -101,7 +101,37 @@ public class GameTests
     }
 
     [Fact]
-    public void ReplacingPlayerDataRefreshesTheScoreText()
+    public void PlayerHPAtZeroEndsTheGameWithOneInterstitial()
+    {
+        Engine.Run(1.1f);
+        scene.Command("hp 0");
+        Engine.Run(0.1f);
+        Assert.True(scene.lossScreen.activeSelf);
+        Assert.Equal(0, Time.timeScale);
+        Assert.False(scene.ads.bannerAds.isShown);
+        Engine.Run(1f);
+        Assert.Equal(1, scene.ads.interstitialAds.shown);
+        Engine.Run(3f);
+        Assert.Equal(1, scene.ads.interstitialAds.shown);
+    }
+
+    [Fact]
+    public void GameWonShowsTheWinScreenAndTheBannerWhileTimeIsStopped()
+    {
+        Engine.Run(0.5f);
+        scene.Command("ad banner false");
+        scene.Command("win");
+        Assert.True(scene.winScreen.activeSelf);
+        Assert.Equal(0, Time.timeScale);
+        Engine.Run(1.1f);
+        // Both the banner asked for at start and the one asked for by GameWon show.
+        Assert.Equal(2, scene.ads.bannerAds.shown);
+        Assert.True(scene.ads.bannerAds.isShown);
+        Assert.Equal(0, Time.timeScale);
+    }
+
+    [Fact]
+    public void ReplacingPlayerDataRefreshesTheScoreTextAndEndsTheGameAtHPZero()
     {
         Engine.Run(0.1f);
         scene.Command("data 2");
@@ -109,6 +139,8 @@ public class GameTests
         Engine.Run(0.1f);
         Assert.False(scene.lossScreen.activeSelf);
         Assert.Equal(1, Time.timeScale);
+        scene.Command("data 0");
+        Assert.True(scene.lossScreen.activeSelf);
     }
 
     [Fact]
