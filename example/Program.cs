@@ -106,6 +106,9 @@ public class GameScene
             case "restart":
                 game.RestartGame();
                 break;
+            case "save":
+                authentication.SavePublicData();
+                break;
             case "ad" when words.Length == 3 && adRequests.ContainsKey(words[1]):
                 adRequests[words[1]](game, words[2] == "null" ? null : bool.Parse(words[2]));
                 break;

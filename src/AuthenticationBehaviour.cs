@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Unity.Services.Authentication;
+using Unity.Services.CloudSave;
+using Unity.Services.CloudSave.Models.Data.Player;
 using Unity.Services.Core;
 using UnityEngine;
 
@@ -303,11 +305,21 @@ public class AuthenticationBehaviour : MonoBehaviour
         }
 
     /// <summary>
-    /// The local variable only points at the shared dictionary; nothing is sent or stored.
+    /// Saves the shared player data as the signed-in player's public data, which other players can
+    /// read; a refusal is logged.
     /// </summary>
     public async void SavePublicData()
     {
         Dictionary<string, object> testDict = actualPlayerDataDictionary;
+        try
+        {
+            await CloudSaveService.Instance.Data.Player.SaveAsync(testDict, new SaveOptions(new PublicWriteAccessClassOptions()));
+            Debug.Log("Public data saved.");
+        }
+        catch (RequestFailedException ex)
+        {
+            Debug.LogException(ex);
+        }
     }
 
 }

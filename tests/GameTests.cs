@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Unity.Services.Authentication;
+using Unity.Services.CloudSave;
 using Unity.Services.Core;
 using UnityEngine;
 using Xunit;
@@ -170,5 +171,27 @@ public class GameTests
         Assert.Contains("Benutzer ist bereits angemeldet", log.ToString());
         Assert.DoesNotContain("Sign in anonymously succeeded!", log.ToString());
         Assert.Equal(playerId, AuthenticationService.Instance.PlayerId);
+    }
+
+    [Fact]
+    public void SavePublicDataSavesTheSharedPlayerDataForTheSignedInPlayer()
+    {
+        Engine.Run(0.1f);
+        scene.Command("hp 3");
+        scene.Command("save");
+        var saved = CloudSaveService.Instance.Data.Player.saved[AuthenticationService.Instance.PlayerId];
+        Assert.Equal(("\"\"", "public"), saved["playerName"]);
+        Assert.Equal(("{\"Score\":0}", "public"), saved["score"]);
+        Assert.Equal(("3", "public"), saved["playerHP"]);
+    }
+
+    [Fact]
+    public void SavePublicDataBeforeSignInLogsTheRefusalAndSavesNothing()
+    {
+        UnityServices.InitializeAsync();
+        int players = CloudSaveService.Instance.Data.Player.saved.Count;
+        scene.Command("save");
+        Assert.Contains("Exception: RequestFailedException", log.ToString());
+        Assert.Equal(players, CloudSaveService.Instance.Data.Player.saved.Count);
     }
 }
