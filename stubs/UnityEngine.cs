@@ -140,7 +140,6 @@ public class AsyncOperation
 public static class Time
 {
     public static float timeScale { get; set; } = 1;
-    public static float time { get; internal set; }
     public static float unscaledTime { get; internal set; }
 }
 
@@ -175,7 +174,7 @@ public static class Engine
         coroutines.Clear();
         frame = 0;
         Time.timeScale = 1;
-        Time.time = Time.unscaledTime = 0;
+        Time.unscaledTime = 0;
         Unity.Services.Core.UnityServices.initialized = false;
         Unity.Services.Authentication.AuthenticationService.instance = new Unity.Services.Authentication.AuthenticationService();
     }
@@ -189,7 +188,6 @@ public static class Engine
         {
             frame++;
             Time.unscaledTime += Step;
-            Time.time += Step * Time.timeScale;
             List<Component> live = objects.Where(o => o.activeSelf).SelectMany(o => o.components).ToList();
             foreach (Component component in live.Where(c => c.enabled && !c.started))
             {
