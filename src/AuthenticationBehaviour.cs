@@ -305,12 +305,12 @@ public class AuthenticationBehaviour : MonoBehaviour
         }
 
     /// <summary>
-    /// Saves the shared player data as the signed-in player's public data, which other players can
-    /// read; a refusal is logged.
+    /// Saves the player data that the game manager holds now (before Start, the empty dictionary)
+    /// as the signed-in player's public data, which other players can read; a refusal is logged.
     /// </summary>
     public async void SavePublicData()
     {
-        Dictionary<string, object> testDict = actualPlayerDataDictionary;
+        Dictionary<string, object> testDict = gameManager != null ? gameManager.playerDataDictionary : actualPlayerDataDictionary;
         try
         {
             await CloudSaveService.Instance.Data.Player.SaveAsync(testDict, new SaveOptions(new PublicWriteAccessClassOptions()));

@@ -57,7 +57,8 @@ public class GameBehaviour : MonoBehaviour
     {
         get => _playerDataDictionary;
         // Replacing the dictionary refreshes the score text and ends the game at once when
-        // playerHP is 0 or below. playerHP must be boxed as an int, or the cast throws.
+        // playerHP is 0 or below and the loss screen is not up yet. playerHP must be boxed as an
+        // int, or the cast throws.
         set
         {
             _playerDataDictionary = value;
@@ -68,7 +69,7 @@ public class GameBehaviour : MonoBehaviour
                 int _playerHP = (int)hpObj;
                 Debug.Log($"_playerHP: {_playerHP}");
 
-                if (_playerHP <= 0)
+                if (_playerHP <= 0 && !lossScreen.activeSelf)
                 {
                     GameOver();
                 }

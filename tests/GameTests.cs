@@ -142,6 +142,9 @@ public class GameTests
         Assert.Equal(1, Time.timeScale);
         scene.Command("data 0");
         Assert.True(scene.lossScreen.activeSelf);
+        scene.Command("data 0");
+        Engine.Run(1.1f);
+        Assert.Equal(1, scene.ads.interstitialAds.shown);
     }
 
     [Fact]
@@ -183,6 +186,9 @@ public class GameTests
         Assert.Equal(("\"\"", "public"), saved["playerName"]);
         Assert.Equal(("{\"Score\":0}", "public"), saved["score"]);
         Assert.Equal(("3", "public"), saved["playerHP"]);
+        scene.Command("data 4");
+        scene.Command("save");
+        Assert.Equal(("4", "public"), saved["playerHP"]);
     }
 
     [Fact]
