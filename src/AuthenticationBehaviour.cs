@@ -17,7 +17,7 @@ public class AuthenticationBehaviour : MonoBehaviour
     /// Starts as its own empty dictionary and is replaced in Start by the same instance
     /// GameBehaviour holds, so later changes made there are visible here.
     /// </summary>
-    private global::System.Collections.Generic.Dictionary<global::System.String,global::System.Object> actualPlayerDataDictionary = new global::System.Collections.Generic.Dictionary<global::System.String, global::System.Object>();
+    private Dictionary<string, object> actualPlayerDataDictionary = new Dictionary<string, object>();
 
 
     protected string username = "your_username";
@@ -62,7 +62,7 @@ public class AuthenticationBehaviour : MonoBehaviour
             await UnityServices.InitializeAsync();
             // Runs after GameBehaviour.Awake has filled its dictionary, so the shared instance
             // already holds playerName, score and playerHP.
-            actualPlayerDataDictionary = gameManager.playerDataDictionary; ;
+            actualPlayerDataDictionary = gameManager.playerDataDictionary;
             SetupLogin();
         }
     /// <summary>

@@ -261,7 +261,7 @@ public class GameBehaviour : MonoBehaviour
         Time.timeScale = 0;
     }
 
-    private System.Collections.IEnumerator LoadSceneAsync(string name)
+    private IEnumerator LoadSceneAsync(string name)
     {
         AsyncOperation asyncLoad = SceneManager.LoadSceneAsync(name);
 
