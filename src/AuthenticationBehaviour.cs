@@ -37,7 +37,7 @@ public class AuthenticationBehaviour : MonoBehaviour
     /// Copies a snapshot of the authentication state into fields; the values go stale after any
     /// later sign-in or sign-out until this is called again.
     /// </summary>
-    void GetSomeData()
+    void ReadAuthenticationState()
     {
         AccessToken = AuthenticationService.Instance.AccessToken;
 
@@ -73,7 +73,7 @@ public class AuthenticationBehaviour : MonoBehaviour
     {
             try
             {
-                GetSomeData();
+                ReadAuthenticationState();
                 if (IsSignedIn)
                 {
                     Debug.Log("Benutzer ist bereits angemeldet");
@@ -120,7 +120,7 @@ public class AuthenticationBehaviour : MonoBehaviour
             {
                 await AuthenticationService.Instance.SignInAnonymouslyAsync();
                 Debug.Log("Sign in anonymously succeeded!");
-                GetSomeData();
+                ReadAuthenticationState();
             }
             catch (AuthenticationException ex)
             {
@@ -310,10 +310,10 @@ public class AuthenticationBehaviour : MonoBehaviour
     /// </summary>
     public async void SavePublicData()
     {
-        Dictionary<string, object> testDict = gameManager != null ? gameManager.playerDataDictionary : actualPlayerDataDictionary;
+        Dictionary<string, object> playerData = gameManager != null ? gameManager.playerDataDictionary : actualPlayerDataDictionary;
         try
         {
-            await CloudSaveService.Instance.Data.Player.SaveAsync(testDict, new SaveOptions(new PublicWriteAccessClassOptions()));
+            await CloudSaveService.Instance.Data.Player.SaveAsync(playerData, new SaveOptions(new PublicWriteAccessClassOptions()));
             Debug.Log("Public data saved.");
         }
         catch (RequestFailedException ex)
